@@ -67,7 +67,7 @@ namespace MonoGameContentBuild
                 case MonoGamePlatform.iOS: variable = "IOS"; break;
                 case MonoGamePlatform.Android: variable = "ANDROID"; break;
                 case MonoGamePlatform.Linux: variable = "LINUX"; break;
-                case MonoGamePlatform.MacOSX: variable = "OSX"; break;
+                case MonoGamePlatform.OSX: variable = "OSX"; break;
                 case MonoGamePlatform.PSM: variable = "PSM"; break;
             }
 

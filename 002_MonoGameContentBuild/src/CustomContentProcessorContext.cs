@@ -55,6 +55,16 @@ namespace MonoGameContentBuild
             get { return null; }
         }
 
+        public override ContentIdentity SourceIdentity
+        {
+            get { return null; }
+        }
+
+        public override string ProjectDirectory
+        {
+            get { return null; }
+        }
+
         /// <summary>
         /// Always reports Windows and HiDef, whatever platform was passed to Build.
         /// </summary>
@@ -112,6 +122,12 @@ namespace MonoGameContentBuild
             return default(TOutput);
         }
 
+        public override TOutput BuildAndLoadAsset<TInput, TOutput>(ExternalReference<TInput> sourceAsset, IContentImporter importer, 
+            IContentProcessor processor)
+        {
+            return default(TOutput);
+        }
+
         public override ExternalReference<TOutput> BuildAsset<TInput, TOutput>(ExternalReference<TInput> sourceAsset, string processorName, 
             OpaqueDataDictionary processorParameters, string importerName, string assetName)
         {
@@ -122,8 +138,20 @@ namespace MonoGameContentBuild
             return retAssetCast;
         }
 
+        public override ExternalReference<TOutput> BuildAsset<TInput, TOutput>(ExternalReference<TInput> sourceAsset, IContentImporter importer, 
+            IContentProcessor processor, string assetName)
+        {
+            object retAsset = sourceAsset;
+            return (ExternalReference<TOutput>)retAsset;
+        }
+
         public override TOutput Convert<TInput, TOutput>(TInput input, string processorName, 
             OpaqueDataDictionary processorParameters)
+        {
+            return default(TOutput);
+        }
+
+        public override TOutput Convert<TInput, TOutput>(TInput input, IContentProcessor processor)
         {
             return default(TOutput);
         }
