@@ -1,4 +1,3 @@
-using DW.SharpTools;
 using Microsoft.Xna.Framework.Content.Pipeline;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;

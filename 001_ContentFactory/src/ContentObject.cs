@@ -2,8 +2,6 @@ using System.Xml.Serialization;
 using System.Windows.Media;
 
 namespace ContentFactory {
-	public delegate void NamingEventHandler(object sender, string previousName, string currentName);
-
 	public abstract class ContentObject : ViewObject {
 		private string _name;
 		private ImageSource _icon;

@@ -44,6 +44,7 @@ namespace ContentFactory
             comboBoxImporter.ItemsSource = PipelineManager.GetImporterAttributes();
             comboBoxProcessor.ItemsSource = PipelineManager.GetProcessorAttributes();
             listBox.ItemsSource = CustomContentBuildLogger.Messages;
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(CustomContentBuildLogger.Messages, CustomContentBuildLogger.Messages);
 
             string languagesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages");
             if (Directory.Exists(languagesPath))
@@ -853,7 +854,7 @@ namespace ContentFactory
                                          DefaultExtension = ".xml"
                                      };
                 saveDialog.Filters.Add(new CommonFileDialogFilter("Xml 文档", "*.xml"));
-                if (saveDialog.ShowDialog(this) == CommonFileDialogResult.OK)
+                if (saveDialog.ShowDialog(this) == CommonFileDialogResult.Ok)
                 {
                     try
                     {
@@ -931,7 +932,7 @@ namespace ContentFactory
             }
             else
             {
-                var process = new Process {StartInfo = {FileName = item.FileName}};
+                var process = new Process {StartInfo = {FileName = item.FileName, UseShellExecute = true}};
                 process.Start();
             }
         }

@@ -34,6 +34,20 @@ namespace ContentFactory
         private static readonly Dictionary<string, bool> buildinFileNames = new Dictionary<string, bool>
         {
             { "ContentFactory.exe", true},
+            { "ContentFactory.dll", true},
+            { "MonoGame.Framework.dll", true},
+            { "AssimpNetter.dll", true},
+            { "BCnEncoder.dll", true},
+            { "KtxSharp.dll", true},
+            { "Microsoft.Toolkit.HighPerformance.dll", true},
+            { "MonoGame.Tool.Basisu.dll", true},
+            { "MonoGame.Tool.Crunch.dll", true},
+            { "MonoGame.Tool.Dxc.dll", true},
+            { "MonoGame.Tool.FFmpeg.dll", true},
+            { "MonoGame.Tool.FFprobe.dll", true},
+            { "NVorbis.dll", true},
+            { "System.CommandLine.dll", true},
+            { "YamlDotNet.dll", true},
             { "DW.SharpTools.dll", true},
             { "DW.WPFToolkit.dll", true},
             { "libmojoshader.dll", true},
@@ -55,6 +69,7 @@ namespace ContentFactory
             { "Microsoft.Xna.Framework.Content.Pipeline.TextureImporter.dll", false},
             { "Microsoft.Xna.Framework.Content.Pipeline.VideoImporters.dll", false},
             { "Microsoft.Xna.Framework.Content.Pipeline.XImporter.dll", false},
+            { "MonoGame.Framework.Content.Pipeline.dll", false},
             { "MonoGameContentProcessors.dll", false},
         };
         
