@@ -571,14 +571,14 @@ namespace ContentFactory
             if (treeListView.SelectedItem is ContentBuilder)
             {
                 var content = treeListView.SelectedItem as ContentBuilder;
-                // Only a root directory has no parent. Deleting one selected in the tree would
-                // dereference a null Parent here.
                 content.Parent.RemoveContent(content);
             }
             else
             {
                 var directory = treeListView.SelectedItem as ContentDirectory;
-                directory.Parent.RemoveDirectory(directory);
+                // Only a root directory has no parent: it is removed from the project's roots.
+                if (directory.Parent == null) _project.RootDirectories.Remove(directory);
+                else directory.Parent.RemoveDirectory(directory);
             }
 
             _project.Dirty = true;
