@@ -859,7 +859,7 @@ namespace ContentFactory
                     try
                     {
                         // The data type must have a public parameterless constructor. Any failure
-                        // in this block, including a missing constructor, is swallowed, and then
+                        // in this block, including a missing constructor, is logged, and then
                         // no item is added.
                         object data = Activator.CreateInstance(dialog.DataType);
 
@@ -896,8 +896,9 @@ namespace ContentFactory
                         editor.Show();
                         _project.Dirty = true;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        CustomContentBuildLogger.Log((ex.InnerException ?? ex).Message);
                     }
                 }
             }
@@ -1111,9 +1112,9 @@ namespace ContentFactory
                 var result = MessageBox.Show("素材项目已编辑，是否现在保存？", "Content Factory", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                 if (result == MessageBoxResult.Yes)
                 {
-                    // The save is passed null arguments. If the user cancels the Save As dialog,
-                    // the window still closes and the changes are lost.
+                    // If the user cancels the Save As dialog, the project stays dirty and the window stays open.
                     Command_Save_Executed(null, null);
+                    e.Cancel = _project.Dirty;
                 }
                 else if (result == MessageBoxResult.Cancel)
                 {
