@@ -26,7 +26,7 @@ namespace ContentFactory {
 				foreach (FileInfo file in directory.GetFiles()) {
 					// Extension match ignores case, so ".xaml" and ".XAML" both load.
 					if (file.Extension.ToUpper() == ".XAML") {
-						using (Stream stream = new FileStream(file.FullName, FileMode.Open)) {
+						using (Stream stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read)) {
 							object source = XamlReader.Load(stream);
 							if (source is ResourceDictionary) {
 								dictionary.MergedDictionaries.Add(source as ResourceDictionary);
@@ -52,11 +52,14 @@ namespace ContentFactory {
 				string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages", "Language.config");
 
 				// FileMode.Create truncates the file, so it holds only the last applied language
-				// name.
-				using (Stream stream = new FileStream(config, FileMode.Create)) {
-					using (StreamWriter writer = new StreamWriter(stream)) {
-						writer.Write(language);
+				// name. In a read-only install folder the language holds for this run only.
+				try {
+					using (Stream stream = new FileStream(config, FileMode.Create)) {
+						using (StreamWriter writer = new StreamWriter(stream)) {
+							writer.Write(language);
+						}
 					}
+				} catch (UnauthorizedAccessException) {
 				}
 			}
 		}
@@ -65,13 +68,16 @@ namespace ContentFactory {
 			base.OnStartup(e);
 
 			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages", "Language.config");
-			string language = null;
-			using (Stream stream = new FileStream(config, FileMode.Open)) {
-				StreamReader reader = new StreamReader(stream);
-				language = reader.ReadToEnd();
-				// Trim drops a trailing newline, which would otherwise become part of the folder
-				// name.
-				language = language.Trim();
+			// Without Language.config the shipped default language is used.
+			string language = "zh-CN";
+			if (File.Exists(config)) {
+				using (Stream stream = new FileStream(config, FileMode.Open, FileAccess.Read)) {
+					StreamReader reader = new StreamReader(stream);
+					language = reader.ReadToEnd();
+					// Trim drops a trailing newline, which would otherwise become part of the folder
+					// name.
+					language = language.Trim();
+				}
 			}
 
 			ApplyLanguage(language);

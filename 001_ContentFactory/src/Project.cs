@@ -74,7 +74,7 @@ namespace ContentFactory
 		public static Project Load(string path)
 		{
 			Project project;
-			using (Stream stream = new FileStream(path, FileMode.Open))
+			using (Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
 			{
 				project = (Project)GetSerializer().Deserialize(stream);
 			}
