@@ -56,7 +56,7 @@ namespace ContentFactory
             lock (Messages)
             {
                 // Important messages get a marker prefix so they stand out in the shared list.
-                Messages.Add(string.Format("【重要】{0}", message));
+                Messages.Add(string.Format("【重要】{0}", string.Format(message, messageArgs)));
             }
         }
 
@@ -64,7 +64,7 @@ namespace ContentFactory
         {
             lock (Messages)
             {
-                Messages.Add(message);
+                Messages.Add(string.Format(message, messageArgs));
             }
         }
 
@@ -73,7 +73,7 @@ namespace ContentFactory
             lock (Messages)
             {
                 // Warnings get their own marker prefix.
-                Messages.Add(string.Format("【警告】{0}", message));
+                Messages.Add(string.Format("【警告】{0}", string.Format(message, messageArgs)));
             }
         }
     }
