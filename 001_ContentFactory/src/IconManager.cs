@@ -37,6 +37,12 @@ namespace ContentFactory
         [DllImport("shell32.dll")]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private static readonly Dictionary<string, ImageSource> fileIcons;
         private static ImageSource directoryIcon;
 
@@ -64,6 +70,7 @@ namespace ContentFactory
             if (ret.Equals(IntPtr.Zero)) return null;
             var icon = System.Drawing.Icon.FromHandle(info.hIcon);
             var image = ToImage(icon);
+            DestroyIcon(info.hIcon);
             fileIcons.Add(extension, image);
             return image;
         }
@@ -79,6 +86,7 @@ namespace ContentFactory
                 if (ret.Equals(IntPtr.Zero)) return null;
                 var icon = System.Drawing.Icon.FromHandle(info.hIcon);
                 directoryIcon = ToImage(icon);
+                DestroyIcon(info.hIcon);
             }
             return directoryIcon;
         }
@@ -90,7 +98,9 @@ namespace ContentFactory
         {
             var iconBitmap = icon.ToBitmap();
             var iconHBitmap = iconBitmap.GetHbitmap();
-            return Imaging.CreateBitmapSourceFromHBitmap(iconHBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            var image = Imaging.CreateBitmapSourceFromHBitmap(iconHBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(iconHBitmap);
+            return image;
         }
     }
 
