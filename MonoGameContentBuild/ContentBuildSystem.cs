@@ -160,9 +160,7 @@ namespace MonoGameContentBuild
                 };
 
                 // A fresh compiler per call, so no compiler state is shared between builds.
-                var obj = compilerConstructor.Invoke(null);
-                var tmp = obj as ContentCompiler;
-                compileMethod.Invoke(tmp, parameters);
+                compileMethod.Invoke(compilerConstructor.Invoke(null), parameters);
             }
         }
     }

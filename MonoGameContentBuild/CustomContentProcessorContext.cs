@@ -134,8 +134,7 @@ namespace MonoGameContentBuild
             // Hands back the source reference itself, so the cast throws InvalidCastException
             // unless TInput and TOutput are the same type.
             object retAsset = sourceAsset;
-            var retAssetCast = (ExternalReference<TOutput>)retAsset;
-            return retAssetCast;
+            return (ExternalReference<TOutput>)retAsset;
         }
 
         public override ExternalReference<TOutput> BuildAsset<TInput, TOutput>(ExternalReference<TInput> sourceAsset, IContentImporter importer, 
