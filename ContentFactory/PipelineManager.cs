@@ -31,7 +31,7 @@ namespace ContentFactory
         /// File names in the program folder: true means skip entirely, false means scan for
         /// pipeline types but do not collect serializable types from it.
         /// </summary>
-        private static readonly Dictionary<string, bool> buildinFileNames = new Dictionary<string, bool>
+        private static readonly Dictionary<string, bool> builtInFileNames = new Dictionary<string, bool>
         {
             { "ContentFactory.exe", true},
             { "ContentFactory.dll", true},
@@ -75,8 +75,8 @@ namespace ContentFactory
         
         public static void Initialize()
         {
-            var basetype = typeof(IContentImporter);
-            var processTargetType = typeof(IContentProcessor);
+            var importerType = typeof(IContentImporter);
+            var processorType = typeof(IContentProcessor);
             
             SerializableTypes = new List<Type>();
             var pipeTypes = new List<Type>();
@@ -86,10 +86,10 @@ namespace ContentFactory
             foreach (var f in dirInfo.GetFiles())
             {
                 var isExternal = true;
-                if (buildinFileNames.ContainsKey(f.Name))
+                if (builtInFileNames.ContainsKey(f.Name))
                 {
                     // Files marked true are never loaded.
-                    if (buildinFileNames[f.Name]) continue;
+                    if (builtInFileNames[f.Name]) continue;
 
                     // Built-in pipeline libraries still supply importers and processors, but their
                     // serializable types are left out.
@@ -118,14 +118,14 @@ namespace ContentFactory
                     }
                     catch (ReflectionTypeLoadException e)
                     {
-                        ts = e.Types as Type[];
+                        ts = e.Types;
                     }
 
                     foreach (var t in ts)
                     {
                         // Importer checks come first, so a type that is both importer and
                         // processor counts only as an importer.
-                        if (basetype.IsAssignableFrom(t))
+                        if (importerType.IsAssignableFrom(t))
                         {
                             foreach (var attr in t.GetCustomAttributes(true))
                             {
@@ -154,7 +154,7 @@ namespace ContentFactory
                                 }
                             }
                         }
-                        else if (processTargetType.IsAssignableFrom(t))
+                        else if (processorType.IsAssignableFrom(t))
                         {
                             foreach (var attr in t.GetCustomAttributes(true))
                             {
@@ -181,8 +181,7 @@ namespace ContentFactory
                             {
                                 foreach (var attr in t.GetCustomAttributes(true))
                                 {
-                                    var o = attr as SerializableAttribute;
-                                    if (o != null)
+                                    if (attr is SerializableAttribute)
                                     {
                                         SerializableTypes.Add(t);
                                         break;
