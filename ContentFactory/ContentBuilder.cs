@@ -214,29 +214,29 @@ namespace ContentFactory
 			}
 		}
 
-		ContentState _oSXContentState;
+		ContentState _osxContentState;
 		public ContentState OSXContentState
 		{
-			get { return _oSXContentState; }
+			get { return _osxContentState; }
 			set
 			{
-				if (_oSXContentState != value)
+				if (_osxContentState != value)
 				{
-					_oSXContentState = value;
+					_osxContentState = value;
 					Raise("OSXContentState");
 				}
 			}
 		}
 
-		ContentState _pSMContentState;
+		ContentState _psmContentState;
 		public ContentState PSMContentState
 		{
-			get { return _pSMContentState; }
+			get { return _psmContentState; }
 			set
 			{
-				if (_pSMContentState != value)
+				if (_psmContentState != value)
 				{
-					_pSMContentState = value;
+					_psmContentState = value;
 					Raise("PSMContentState");
 				}
 			}

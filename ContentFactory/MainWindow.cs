@@ -90,7 +90,7 @@ namespace ContentFactory
                 // column of a platform that is not built, and 96 shows it.
                 GridViewColumn column = view.Columns[(int) config.GamePlatform];
                 column.Width = config.Build ? 96f : 0f;
-                config.PropertyChanged += GameDirectory_PropertyChanged;
+                config.PropertyChanged += Configuration_PropertyChanged;
             }
             foreach (ContentDirectory directory in _project.RootDirectories)
             {
@@ -156,7 +156,7 @@ namespace ContentFactory
             // checkbox is on. Content that is already Creating is skipped, so a second build
             // command cannot start a duplicate thread for the same item and platform.
             if (state == ContentState.UnCreated ||
-                checkBoxForced.IsChecked.Value && content.GetState(targetPlatform) == ContentState.Created)
+                checkBoxForced.IsChecked.Value && state == ContentState.Created)
             {
                 // The state is set to Creating on the UI thread before the worker starts. This
                 // marks the item as busy at once, so a repeated build command issued before the
@@ -211,19 +211,19 @@ namespace ContentFactory
             // The path is built from the leaf upward, inserting each parent at the front, and then
             // the platform directory is put first. Example: platform dir "Out/Win", root
             // "Content", directory "Maps" gives "Out/Win/Content/Maps".
-            var pathes = new List<string>();
+            var paths = new List<string>();
             // When a name is passed in, it replaces the directory's own name. The rename handler
             // uses this to compute the old and the new path of the same directory.
-            pathes.Add(directoryName ?? directory.Name);
+            paths.Add(directoryName ?? directory.Name);
 
             ContentDirectory parentDirectory = directory.Parent;
             while (parentDirectory != null)
             {
-                pathes.Insert(0, parentDirectory.Name);
+                paths.Insert(0, parentDirectory.Name);
                 parentDirectory = parentDirectory.Parent;
             }
-            pathes.Insert(0, GetPlatformDirectory(targetPlatform));
-            return Path.Combine(pathes.ToArray());
+            paths.Insert(0, GetPlatformDirectory(targetPlatform));
+            return Path.Combine(paths.ToArray());
         }
 
         /// <summary>
@@ -606,8 +606,8 @@ namespace ContentFactory
             {
                 var item = treeListView.SelectedItem as ContentBuilder;
                 // 自动类型判断
-                ContentImporterAttribute imported = PipelineManager.GetDefaultImporterAttribute(dialog.FileName);
-                if (imported == null)
+                ContentImporterAttribute importerAttribute = PipelineManager.GetDefaultImporterAttribute(dialog.FileName);
+                if (importerAttribute == null)
                 {
                     CustomContentBuildLogger.Log(string.Format("替换“{0}”出错！找不到该类素材的导入器。", dialog.FileName));
                     return;
@@ -617,8 +617,8 @@ namespace ContentFactory
                 // Content_PropertyChanged clears the build state for these properties, so the item
                 // will be rebuilt.
                 item.FileName = dialog.FileName;
-                item.ImporterAttribute = imported;
-                item.ProcessorAttribute = PipelineManager.GetDefaultProcessorAttribute(imported);
+                item.ImporterAttribute = importerAttribute;
+                item.ProcessorAttribute = PipelineManager.GetDefaultProcessorAttribute(importerAttribute);
                 _project.Dirty = true;
             }
         }
@@ -793,10 +793,10 @@ namespace ContentFactory
                         continue;
 
                     // 自动类型判断
-                    ContentImporterAttribute imported = PipelineManager.GetDefaultImporterAttribute(file);
+                    ContentImporterAttribute importerAttribute = PipelineManager.GetDefaultImporterAttribute(file);
                     // Files with no matching importer are logged and skipped. The other selected
                     // files are still imported.
-                    if (imported == null)
+                    if (importerAttribute == null)
                     {
                         CustomContentBuildLogger.Log(string.Format("导入“{0}”出错！找不到该类素材的导入器。", file));
                         continue;
@@ -807,8 +807,8 @@ namespace ContentFactory
                                                  FileName = file,
                                                  Name = Path.GetFileNameWithoutExtension(file),
                                                  CompressContent = _project.DefaultCompressContent,
-                                                 ImporterAttribute = imported,
-                                                 ProcessorAttribute = PipelineManager.GetDefaultProcessorAttribute(imported)
+                                                 ImporterAttribute = importerAttribute,
+                                                 ProcessorAttribute = PipelineManager.GetDefaultProcessorAttribute(importerAttribute)
                                              });
                 }
 
@@ -873,14 +873,14 @@ namespace ContentFactory
                                                          ? treeListView.SelectedItem as ContentDirectory
                                                          : (treeListView.SelectedItem as ContentBuilder).Parent;
                         // 自动类型判断
-                        ContentImporterAttribute imported = PipelineManager.GetDefaultImporterAttribute(saveDialog.FileName);
+                        ContentImporterAttribute importerAttribute = PipelineManager.GetDefaultImporterAttribute(saveDialog.FileName);
                         directory.AddContent(new ContentBuilder
                                                  {
                                                      FileName = saveDialog.FileName,
                                                      Name = Path.GetFileNameWithoutExtension(saveDialog.FileName),
                                                      CompressContent = _project.DefaultCompressContent,
-                                                     ImporterAttribute = imported,
-                                                     ProcessorAttribute = PipelineManager.GetDefaultProcessorAttribute(imported)
+                                                     ImporterAttribute = importerAttribute,
+                                                     ProcessorAttribute = PipelineManager.GetDefaultProcessorAttribute(importerAttribute)
                                                  });
 
                         if (treeListView.SelectedItem is ContentDirectory)
@@ -1006,7 +1006,7 @@ namespace ContentFactory
         /// </summary>
         /// <param name="sender">消息产生方</param>
         /// <param name="e">事件对象</param>
-        private void GameDirectory_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Configuration_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var config = sender as Configuration;
             GridView view = treeListView.View;
